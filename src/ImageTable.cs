@@ -518,6 +518,7 @@ namespace ImageTable
             ViewState[_urlsKey] = null;
             ViewState[_lowBorderKey] = null;
             ViewState[_onPageKey] = null;
+            ViewState[_pagesNumberKey] = null;
             CreateChildControls();
         }
 

@@ -103,5 +103,14 @@ namespace ImageTable.Tests
             Assert.Equal(7, page.Images.Length);
             Assert.Equal("image 0, page 1 of 1, 7 per page", page.Status);
         }
+
+        [Fact]
+        public void ClearLeavesNoImagesAndZeroes()
+        {
+            var page = _host.Get().Post("Clear=Clear");
+
+            Assert.Empty(page.Images);
+            Assert.Equal("image 0, page 0 of 0, 0 per page", page.Status);
+        }
     }
 }
