@@ -182,11 +182,11 @@ namespace ImageTable
             ViewState[_lowBorderKey] = lowborder;
             ViewState[_onPageKey] = btnsonpage;
 
-            // if we are on last position and the low border is too high
-            // need to decrease for the next page to show
-            if (lowborder + btnsonpage > pathes.Count)
+            // if more buttons on page are asked than there are images
+            // cap them at the count; a short last page shows the rest
+            if (btnsonpage > pathes.Count)
             {
-                btnsonpage = pathes.Count - lowborder;
+                btnsonpage = pathes.Count;
                 ViewState[_onPageKey] = btnsonpage;
             }
               

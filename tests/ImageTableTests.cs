@@ -112,5 +112,16 @@ namespace ImageTable.Tests
             Assert.Empty(page.Images);
             Assert.Equal("image 0, page 0 of 0, 0 per page", page.Status);
         }
+
+        [Fact]
+        public void OpensOnAShortLastPageKeepingImagesPerPage()
+        {
+            var page = _host.Get().Post("PageBox=3", "Open=Open");
+            Assert.Equal(new[] { "/Albums/7.png" }, page.Images);
+            Assert.Equal("image 6, page 3 of 3, 3 per page", page.Status);
+            Assert.Equal("image 5, page 2 of 3, 3 per page", page.Post("Previous=Previous").Status);
+
+            Assert.Equal("image 0, page 1 of 1, 7 per page", page.Post("PageBox=1", "PerPageBox=10", "Open=Open").Status);
+        }
     }
 }
