@@ -34,6 +34,11 @@
         Album.LoadParameters(Paths());
     }
 
+    protected void OpenEmpty_Click(object sender, EventArgs e)
+    {
+        Album.LoadParameters(new List<string>(), int.Parse(PageBox.Text), int.Parse(PerPageBox.Text));
+    }
+
     protected void GoToPage_Click(object sender, EventArgs e)
     {
         Album.CurrentPage = int.Parse(PageBox.Text);
@@ -76,6 +81,7 @@
         per page <asp:TextBox ID="PerPageBox" runat="server" Text="3" />
         <asp:Button ID="Open" runat="server" Text="Open" OnClick="Open_Click" />
         <asp:Button ID="OpenAll" runat="server" Text="Open all" OnClick="OpenAll_Click" />
+        <asp:Button ID="OpenEmpty" runat="server" Text="Open empty" OnClick="OpenEmpty_Click" />
         <asp:Button ID="GoToPage" runat="server" Text="Go to page" OnClick="GoToPage_Click" />
         <asp:Button ID="PerPage" runat="server" Text="Per page" OnClick="PerPage_Click" />
     </p>

@@ -85,7 +85,7 @@ namespace ImageTable
         {
             get
             {
-                if (ViewState[_onPageKey] != null && ViewState[_lowBorderKey] != null)
+                if (ViewState[_onPageKey] != null && ViewState[_lowBorderKey] != null && (int)ViewState[_onPageKey] > 0)
                 {
                     int btnsonpage = (int)ViewState[_onPageKey];
                     int lowborder = (int)ViewState[_lowBorderKey];
@@ -235,17 +235,17 @@ namespace ImageTable
         }
         /// <summary>
         /// Takes the ceiling of count / per page, so 23 images at 10 per page give 3 pages. A zero
-        /// per page value would throw DivideByZeroException.
+        /// per page value, as an empty album has, gives 0 pages.
         /// </summary>
         private void CalculatePages()
         {
             int onpage = (int)ViewState[_onPageKey];
 
             // number of images devided by images on one page
-            _numberofpages = _urls.Count / onpage;
+            _numberofpages = onpage > 0 ? _urls.Count / onpage : 0;
 
             // if images are left - add one more page
-            if (_urls.Count % onpage != 0)
+            if (onpage > 0 && _urls.Count % onpage != 0)
                 _numberofpages++;
 
             ViewState[_pagesNumberKey] = _numberofpages;
@@ -263,9 +263,9 @@ namespace ImageTable
                 ViewState[_selectedImgNumberKey] = ViewState[_lowBorderKey];
 
             // if full url of current is not setted
-            // than from Current image number sets url
+            // than from Current image number sets url (an empty album has none)
 
-            if (ViewState[_selectedImgUrlKey] == null)
+            if (ViewState[_selectedImgUrlKey] == null && _urls.Count > 0)
                 UrlToViewState();
         }
         /// <summary>
@@ -437,11 +437,14 @@ namespace ImageTable
             string chkbox = ((CheckBox)sender).ID.Substring(6);
             int number = int.Parse(chkbox);
 
+            // delete all to Albums, so the getter resolves an application url
+            var url = _page[number].Replace(_page[number].Substring(0, _page[number].IndexOf(_albumsFolder)), "~/");
+
             // add and delete urls from list
             if (((CheckBox)sender).Checked)
-                _selectedurls.Add(_page[number]);
+                _selectedurls.Add(url);
             else
-                _selectedurls.Remove(_page[number]);
+                _selectedurls.Remove(url);
             
             ViewState[_selectedUrlsKey] = _selectedurls;
         }

@@ -23,6 +23,10 @@ namespace ImageTable.Tests
             Assert.DoesNotContain("chkbox3", page.Html);
             Assert.Equal("image 0, page 1 of 3, 3 per page", page.Status);
             Assert.Equal("/Albums/1.png", page.Picture);
+
+            var empty = page.Post("OpenEmpty=Open empty");
+            Assert.Empty(empty.Images);
+            Assert.Equal("image 0, page 0 of 0, 0 per page", empty.Status);
         }
 
         [Fact]
@@ -42,10 +46,10 @@ namespace ImageTable.Tests
             Assert.Equal("none", page.Post("Ticked=Ticked").Ticked);
 
             page = page.Post("Album$chkbox0=on", "Album$chkbox2=on", "Ticked=Ticked");
-            Assert.Matches("^/.*/Albums/1.png, /.*/Albums/3.png$", page.Ticked);
+            Assert.Equal("/Albums/1.png, /Albums/3.png", page.Ticked);
 
             page = page.Post("Album$chkbox2=on", "Ticked=Ticked");
-            Assert.Matches("^/.*/Albums/3.png$", page.Ticked);
+            Assert.Equal("/Albums/3.png", page.Ticked);
         }
 
         [Fact]
