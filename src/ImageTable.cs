@@ -480,7 +480,6 @@ namespace ImageTable
         public void SelectPreviousImage()
         {
             int lowborder = (int)ViewState[_lowBorderKey];
-            int highborder = lowborder + (int)ViewState[_onPageKey] - 1;
             int selectednumber = (int)ViewState[_selectedImgNumberKey];
 
             // if we there's no more previous images
