@@ -276,14 +276,13 @@ namespace ImageTable
         private void UrlToViewState()
         {
             // get path
-            var temp = _urls[(int)ViewState[_selectedImgNumberKey]];
+            var path = _urls[(int)ViewState[_selectedImgNumberKey]];
 
             // delete all to Albums
-            var tdel = temp.Substring(0, temp.IndexOf(_albumsFolder));
+            var tdel = path.Substring(0, path.IndexOf(_albumsFolder));
 
             // transform image number to url of the image
-            temp = ResolveUrl(temp.Replace(tdel, "~/"));
-            ViewState[_selectedImgUrlKey] = temp;
+            ViewState[_selectedImgUrlKey] = ResolveUrl(path.Replace(tdel, "~/"));
         }
         private void GenerateImages()
         {
