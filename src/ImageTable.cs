@@ -437,7 +437,9 @@ namespace ImageTable
             int number = int.Parse(chkbox);
 
             // delete all to Albums, so the getter resolves an application url
-            var url = _page[number].Replace(_page[number].Substring(0, _page[number].IndexOf(_albumsFolder)), "~/");
+            var path = _page[number];
+            var tdel = path.Substring(0, path.IndexOf(_albumsFolder));
+            var url = path.Replace(tdel, "~/");
 
             // add and delete urls from list
             if (((CheckBox)sender).Checked)
